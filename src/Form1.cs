@@ -186,8 +186,8 @@ namespace CommonConfigUpdate
 		private bool isAxone3()
 		{
             RegistryKey RegKey = null;
-			// An empty machine name opens the local machine's HKEY_LOCAL_MACHINE.
-			RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+			// Registry.LocalMachine is the local machine's HKEY_LOCAL_MACHINE.
+			RegistryKey rk = Registry.LocalMachine;
 			string viaSettingsEntry=@"Software\TEXAIDC3\PathInstallIDC3";	
             
 			try
@@ -217,7 +217,7 @@ namespace CommonConfigUpdate
 		private bool isPegasoMobile()
 		{
             RegistryKey RegKey = null;
-			RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+			RegistryKey rk = Registry.LocalMachine;
 			string viaSettingsEntry=@"Software\TEXAIDC3\PathInstallIDC3";	
             
 			try
@@ -248,7 +248,7 @@ namespace CommonConfigUpdate
 		private bool isPegasoExpander()
 		{
             RegistryKey RegKey = null;
-			RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+			RegistryKey rk = Registry.LocalMachine;
 			string viaSettingsEntry=@"Software\TEXAIDC3\PathInstallIDC3";	
             
 			try
@@ -279,7 +279,7 @@ namespace CommonConfigUpdate
 		private bool isPC()
 		{
             RegistryKey RegKey = null;
-			RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+			RegistryKey rk = Registry.LocalMachine;
 			string viaSettingsEntry=@"Software\TEXAIDC3\PathInstallIDC3";	
             
 			try
@@ -571,7 +571,7 @@ namespace CommonConfigUpdate
 			try
 			{
 				RegistryKey RegKey = null;
-				RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+				RegistryKey rk = Registry.LocalMachine;
 				string viaSettingsEntry=@"Software\TEXAIDC3\PathInstallIDC3";	
 			
 			
