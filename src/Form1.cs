@@ -551,14 +551,14 @@ namespace CommonConfigUpdate
 
 				// The backup is taken before the truck wizard is overwritten. TRUCKsaved then
 				// blocks further backups for this category.
-				backup(xmlDocName_ConfigurationWizard, TRUCK);
+				backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
 				oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
 				TRUCKsaved = true;
 			}
 			catch(Exception exc)
 			{
 				commmonConfigXML.Save(xmlDocName_CommonConfig);
-				backup(xmlDocName_ConfigurationWizard, TRUCK);
+				backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
 				oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
 				TRUCKsaved = true;
 			}
@@ -816,7 +816,7 @@ namespace CommonConfigUpdate
 						// created empty and then filled from code on the next line.
 						language.SetAttribute("ISOname", codelanguage);
 						oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText = getLangNameFromCode(oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText);
-						backup(xmlDocName_ConfigurationWizard, TRUCK);
+						backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
 						oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
 						TRUCKsaved = true;
 					}
