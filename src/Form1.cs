@@ -71,14 +71,14 @@ namespace CommonConfigUpdate
 			// commonconfig.log. It is closed at the end of the constructor, so every swlog write
 			// must happen before that.
 			swlog = new System.IO.StreamWriter(Application.StartupPath+"\\commonconfig.log",false);
+			swlog.AutoFlush = true;
 			swlog.Flush();
 			swlog.WriteLine("main entry point");
 			//Aggiornamento Common Config
 			loadXMLfiles();
 			// Order matters here. This step loads oldCarSettingXML but never saves it; its
 			// language edits reach disk only when copyFromCarToCommonConfig saves the same
-			// in-memory document. The same holds for the language and platform edits to
-			// commmonConfigXML made in the next step.
+			// in-memory document.
 			configurationWizard_Update_ISOname();
 			commmonConfigXML_Update_ISOname_Platform();
 			// This must run after the two steps above: it reads both documents they loaded and
@@ -197,6 +197,7 @@ namespace CommonConfigUpdate
 
 				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
+				RegKey.Close();
 
 				if (pegasoPlatform.Trim()=="0")
 				{
@@ -227,6 +228,7 @@ namespace CommonConfigUpdate
 
 				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
+				RegKey.Close();
 
 				if (pegasoPlatform.Trim()=="1")
 				{
@@ -258,6 +260,7 @@ namespace CommonConfigUpdate
 
 				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
+				RegKey.Close();
 
 				if (pegasoPlatform.Trim()=="3")
 				{
@@ -289,6 +292,7 @@ namespace CommonConfigUpdate
 
 				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
+				RegKey.Close();
 
 				if (pegasoPlatform.Trim()=="2")
 				{
@@ -445,14 +449,14 @@ namespace CommonConfigUpdate
 			// already changed.
 			if((categoria == CAR && !CARsaved) || (categoria == TRUCK && !TRUCKsaved))
 			{
-				BKPNET = BKPNET + categoria+ "\\" ;
+				string bkpnetCategoria = BKPNET + categoria+ "\\" ;
 				FileInfo fi = new FileInfo(filename);
 				string fileDir = fi.DirectoryName;
 				DirectoryInfo di = new DirectoryInfo(fileDir);
 				string driver = di.Root.FullName;
-				string newPath = driver+BKPNET;
+				string newPath = driver+bkpnetCategoria;
 
-				// With BKPNET at its initial value and a filename of
+				// With a filename of
 				// C:\idc\car\wizard\ConfigurationWizard.xml, the root is "C:\", newPath is
 				// "C:\bkpnetCar\" and the copy goes to
 				// C:\bkpnetCar\idc\car\wizard\ConfigurationWizard.xml.
@@ -583,6 +587,7 @@ namespace CommonConfigUpdate
 				// failure INSTALLDIR stays null, and concatenation treats null as empty, so the
 				// derived paths then begin with a backslash.
 				INSTALLDIR = RegKey.GetValue("").ToString().ToLower(CultureInfo.InvariantCulture);
+				RegKey.Close();
 				swlog.WriteLine("INSTALLDIR: "+INSTALLDIR);
 				return;
 			}
@@ -719,6 +724,7 @@ namespace CommonConfigUpdate
 					// A missing platform node throws here. That exception, and any thrown from the
 					// inner catch, ends up in the outer handler and is logged as a load error.
 					commmonConfigXML.SelectSingleNode("//platform").Attributes["name"].InnerText = getPlatform();
+					commmonConfigXML.Save(xmlDocName_CommonConfig);
 					swlog.WriteLine("set PLATFORM CommonConfig completed");
 				}
 				catch
@@ -741,8 +747,8 @@ namespace CommonConfigUpdate
 			swlog.WriteLine("// CommonConfig & delete title from ConfigurationWizard");
 			swlog.WriteLine("//////////////////////////////////////////////////");
 			// The car wizard takes precedence. The truck wizard supplies customer data only when
-			// the car file is absent.
-			if(File.Exists(xmlDocName_ConfigurationWizard)  &&  File.Exists(xmlDocName_CommonConfig))
+			// the car file is absent or could not be loaded.
+			if(File.Exists(xmlDocName_ConfigurationWizard)  &&  File.Exists(xmlDocName_CommonConfig)  &&  oldCarSettingXML.DocumentElement != null)
 			{
 			    copyFromCarToCommonConfig();
 			}
@@ -752,7 +758,15 @@ namespace CommonConfigUpdate
 				// configurationWizard_truck_Update_ISOname, which otherwise loads it, runs after
 				// this step.
 				oldTruckSettingXML = new XmlDocument();
-				oldTruckSettingXML.Load(xmlDocName_ConfigurationWizardTRUCK);
+				try
+				{
+					oldTruckSettingXML.Load(xmlDocName_ConfigurationWizardTRUCK);
+				}
+				catch(XmlException)
+				{
+					swlog.WriteLine("ERROR LOADING: "+xmlDocName_ConfigurationWizardTRUCK);
+					return;
+				}
 				copyFromTruckToCommonConfig();
 			}
 
@@ -793,6 +807,9 @@ namespace CommonConfigUpdate
 						{
 							string langname = getLangName(codelanguageOldTRUCk);
 							oldTruckSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText = langname;
+							backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
+							oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
+							TRUCKsaved = true;
 						}
 						else
 						{
@@ -802,6 +819,9 @@ namespace CommonConfigUpdate
 								if(oldTRUkSettingsAlreadyCoded)
 								{
 									oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText = getLangNameFromCode(codelanguageOldTRUCk = oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText);
+									backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
+									oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
+									TRUCKsaved = true;
 								}
 							}
 

@@ -77,13 +77,24 @@ namespace CommonConfigUpdate.Tests
 			Assert.DoesNotContain("car", BackupLine(log));
 		}
 
-		[Fact]
-		public void TruckWizardWithoutISOnameGetsItFromCode()
+		[Theory]
+		[InlineData("ISOname=\"it-IT\" name=\"\" code=\"1040\"", "name", "Italian (Italy)")]
+		[InlineData("ISOname=\"\" name=\"\" code=\"1040\"", "ISOname", "it-IT")]
+		[InlineData("name=\"\" code=\"1040\"", "ISOname", "it-IT")]
+		public void TruckWizardLanguageIsSaved(string language, string attribute, string expected)
 		{
-			string log = Run(Wizard(Lang, "car"), Wizard("name=\"\" code=\"1040\"", "truck"), Common(Lang, ""));
-			Assert.Equal("it-IT", Read(TruckFile, "//language/@ISOname"));
+			string log = Run(Wizard(Lang, "car"), Wizard(language, "truck"), Common(Lang, ""));
+			Assert.Equal(expected, Read(TruckFile, "//language/@" + attribute));
 			Assert.Contains("truck", BackupLine(log));
 			Assert.DoesNotContain("car", BackupLine(log));
+		}
+
+		[Fact]
+		public void CommonConfigIsSavedWhenThereIsNoWizard()
+		{
+			Run(null, null, Common("ISOname=\"\" name=\"\" code=\"1040\"", ""));
+			Assert.Equal("it-IT", Read(CommonFile, "//language/@ISOname"));
+			Assert.Equal("PC", Read(CommonFile, "//platform/@name"));
 		}
 
 		[Fact]
