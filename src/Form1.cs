@@ -164,7 +164,7 @@ namespace CommonConfigUpdate
 
 		private string getLangNameFromCode(string code)
 		{
-			string langNAme = "";
+			string langName = "";
 			// An empty or non-numeric code throws FormatException, which is caught by the caller's
 			// handler. For example, code "1040" matches LCID 0x410 and returns the culture name
 			// "it-IT", which is stored as ISOname.
@@ -177,10 +177,10 @@ namespace CommonConfigUpdate
 
 				if(culture.LCID.CompareTo(ucode) == 0)
 				{
-					langNAme = culture.ToString();
+					langName = culture.ToString();
 				}
 			}
-			return langNAme;
+			return langName;
 		}
 
 		private bool isAxone3()
@@ -453,14 +453,14 @@ namespace CommonConfigUpdate
 				FileInfo fi = new FileInfo(filename);
 				string fileDir = fi.DirectoryName;
 				DirectoryInfo di = new DirectoryInfo(fileDir);
-				string driver = di.Root.FullName;
-				string newPath = driver+bkpnetCategoria;
+				string driveRoot = di.Root.FullName;
+				string newPath = driveRoot+bkpnetCategoria;
 
 				// With a filename of
 				// C:\idc\car\wizard\ConfigurationWizard.xml, the root is "C:\", newPath is
 				// "C:\bkpnetCar\" and the copy goes to
 				// C:\bkpnetCar\idc\car\wizard\ConfigurationWizard.xml.
-				string destFileName = fi.FullName.Replace(driver,newPath);
+				string destFileName = fi.FullName.Replace(driveRoot,newPath);
 				try
 				{
 					// File.Copy does not create the destination folder. A missing folder raises
@@ -801,11 +801,11 @@ namespace CommonConfigUpdate
 				{
 					try
 					{
-						string codelanguageOldTRUCk = oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText;
-						bool nameEmptyOldTRUCk = (oldTruckSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText == "");
-						if((codelanguageOldTRUCk != "")  && (nameEmptyOldTRUCk != false))
+						string codelanguageOldTRUCK = oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText;
+						bool nameEmptyOldTRUCK = (oldTruckSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText == "");
+						if((codelanguageOldTRUCK != "")  && (nameEmptyOldTRUCK != false))
 						{
-							string langname = getLangName(codelanguageOldTRUCk);
+							string langname = getLangName(codelanguageOldTRUCK);
 							oldTruckSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText = langname;
 							backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
 							oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
@@ -813,12 +813,12 @@ namespace CommonConfigUpdate
 						}
 						else
 						{
-							bool oldTRUkSettingsAlreadyCoded = (oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText != "");
-							if((codelanguageOldTRUCk == ""  ))
+							bool oldTRUCKSettingsAlreadyCoded = (oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText != "");
+							if((codelanguageOldTRUCK == ""  ))
 							{
-								if(oldTRUkSettingsAlreadyCoded)
+								if(oldTRUCKSettingsAlreadyCoded)
 								{
-									oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText = getLangNameFromCode(codelanguageOldTRUCk = oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText);
+									oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText = getLangNameFromCode(codelanguageOldTRUCK = oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText);
 									backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
 									oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
 									TRUCKsaved = true;
