@@ -193,9 +193,6 @@ namespace CommonConfigUpdate
 			try
 			{	
 				RegKey = rk.OpenSubKey(viaSettingsEntry);
-				string[] namesKey = RegKey.GetSubKeyNames();
-
-				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
 				RegKey.Close();
 
@@ -224,9 +221,6 @@ namespace CommonConfigUpdate
 			try
 			{	
 				RegKey = rk.OpenSubKey(viaSettingsEntry);
-				string[] namesKey = RegKey.GetSubKeyNames();
-
-				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
 				RegKey.Close();
 
@@ -256,9 +250,6 @@ namespace CommonConfigUpdate
 			try
 			{	
 				RegKey = rk.OpenSubKey(viaSettingsEntry);
-				string[] namesKey = RegKey.GetSubKeyNames();
-
-				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
 				RegKey.Close();
 
@@ -288,9 +279,6 @@ namespace CommonConfigUpdate
 			try
 			{	
 				RegKey = rk.OpenSubKey(viaSettingsEntry);
-				string[] namesKey = RegKey.GetSubKeyNames();
-
-				string[] valuesKey = RegKey.GetValueNames();
 				string pegasoPlatform = RegKey.GetValue("Platform").ToString().ToLower(CultureInfo.InvariantCulture);
 				RegKey.Close();
 
@@ -430,7 +418,7 @@ namespace CommonConfigUpdate
 					CARsaved = true;
 					swlog.WriteLine("Delete title terminated");
 				}
-				catch(Exception exc)
+				catch(Exception)
 				{
 					commmonConfigXML.Save(xmlDocName_CommonConfig);
 					backup(xmlDocName_ConfigurationWizard, CAR);
@@ -559,7 +547,7 @@ namespace CommonConfigUpdate
 				oldTruckSettingXML.Save(xmlDocName_ConfigurationWizardTRUCK);
 				TRUCKsaved = true;
 			}
-			catch(Exception exc)
+			catch(Exception)
 			{
 				commmonConfigXML.Save(xmlDocName_CommonConfig);
 				backup(xmlDocName_ConfigurationWizardTRUCK, TRUCK);
@@ -580,9 +568,6 @@ namespace CommonConfigUpdate
 			
 			
 				RegKey = rk.OpenSubKey(viaSettingsEntry);
-				string[] namesKey = RegKey.GetSubKeyNames();
-
-				string[] valuesKey = RegKey.GetValueNames();
 				// The empty name reads the key's default value. The path is lowercased. On any
 				// failure INSTALLDIR stays null, and concatenation treats null as empty, so the
 				// derived paths then begin with a backslash.
@@ -714,7 +699,7 @@ namespace CommonConfigUpdate
 							commmonConfigXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText = getLangNameFromCode(codelanguage=commmonConfigXML.SelectSingleNode("//language").Attributes["code"].InnerText);
 						}
 					}
-					catch(System.Exception exc)
+					catch(System.Exception)
 					{
 						XmlElement language = (XmlElement) commmonConfigXML.SelectSingleNode("//language");
 						language.SetAttribute("ISOname", codelanguage);
