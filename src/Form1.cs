@@ -632,7 +632,7 @@ namespace CommonConfigUpdate
 						// There are two cases. If ISOname is set and name is empty, name is filled
 						// from ISOname. If ISOname is empty and code is set, ISOname is filled
 						// from the LCID in code. Any other combination is left unchanged.
-						if((codelanguage != "") && (nameEmpty != false))
+						if((codelanguage != "") && nameEmpty)
 						{
 							string langname = getLangName(codelanguage);
 							oldCarSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText = langname;
@@ -640,7 +640,7 @@ namespace CommonConfigUpdate
 						else
 						{
 							bool ISOnameAlreadyCoded = (oldCarSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText != "");
-							if((codelanguage == ""  ))
+							if(codelanguage == "")
 							{
 								if(ISOnameAlreadyCoded)
 								{
@@ -788,7 +788,7 @@ namespace CommonConfigUpdate
 					{
 						string codelanguageOldTRUCK = oldTruckSettingXML.SelectSingleNode("//language").Attributes["ISOname"].InnerText;
 						bool nameEmptyOldTRUCK = (oldTruckSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText == "");
-						if((codelanguageOldTRUCK != "")  && (nameEmptyOldTRUCK != false))
+						if((codelanguageOldTRUCK != "")  && nameEmptyOldTRUCK)
 						{
 							string langname = getLangName(codelanguageOldTRUCK);
 							oldTruckSettingXML.SelectSingleNode("//language").Attributes["name"].InnerText = langname;
@@ -799,7 +799,7 @@ namespace CommonConfigUpdate
 						else
 						{
 							bool oldTRUCKSettingsAlreadyCoded = (oldTruckSettingXML.SelectSingleNode("//language").Attributes["code"].InnerText != "");
-							if((codelanguageOldTRUCK == ""  ))
+							if(codelanguageOldTRUCK == "")
 							{
 								if(oldTRUCKSettingsAlreadyCoded)
 								{
