@@ -11,7 +11,7 @@ namespace CommonConfigUpdate.Tests
 	/// Each test runs a copy of the built exe under Mono, as a user starts it, on a registry key
 	/// and an install folder that it writes in a temporary folder of its own.
 	/// </summary>
-	public class JobsTest : IDisposable
+	public class Form1Test : IDisposable
 	{
 		static readonly string ExeDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "bin", "Debug", "net48"));
 		static readonly string[] Fields = { "ragioneSociale", "indirizzo", "civico", "cap", "citta", "provincia", "stato", "telefono", "cellulare", "fax", "email" };
